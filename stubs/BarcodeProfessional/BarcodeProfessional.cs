@@ -44,39 +44,33 @@ namespace Neodynamic.WinControls.BarcodeProfessional
             int intQuietZone = (int)Math.Round(QuietZoneWidth * DPI);
             int intWidth = objMatrix.Width * MODULE_SIZE;
             int intHeight = objMatrix.Height * MODULE_SIZE;
-            Font fntCode = new Font(FontFamily.GenericSansSerif, 8);
-            SizeF szeText = SizeF.Empty;
 
-            if (DisplayCode)
+            using (Font fntCode = new Font(FontFamily.GenericSansSerif, 8))
+            using (Bitmap bmpMeasure = new Bitmap(1, 1))
+            using (Graphics grpMeasure = Graphics.FromImage(bmpMeasure))
             {
-                using (Bitmap bmpMeasure = new Bitmap(1, 1))
-                using (Graphics grpMeasure = Graphics.FromImage(bmpMeasure))
+                SizeF szeText = DisplayCode ? grpMeasure.MeasureString(Code, fntCode) : SizeF.Empty;
+                int intImageWidth = Math.Max(intWidth, (int)Math.Ceiling(szeText.Width)) + 2 * intQuietZone;
+                int intImageHeight = intTop + intHeight + (int)Math.Ceiling(szeText.Height) + intQuietZone;
+                int intLeft = (intImageWidth - intWidth) / 2;
+
+                using (Bitmap bmpBarcode = new Bitmap(intImageWidth, intImageHeight))
+                using (Graphics grpBarcode = Graphics.FromImage(bmpBarcode))
+                using (MemoryStream stmImage = new MemoryStream())
                 {
-                    szeText = grpMeasure.MeasureString(Code, fntCode);
+                    grpBarcode.Clear(Color.White);
+
+                    for (int y = 0; y < objMatrix.Height; y++)
+                        for (int x = 0; x < objMatrix.Width; x++)
+                            if (objMatrix[x, y])
+                                grpBarcode.FillRectangle(Brushes.Black, intLeft + x * MODULE_SIZE, intTop + y * MODULE_SIZE, MODULE_SIZE, MODULE_SIZE);
+
+                    if (DisplayCode)
+                        grpBarcode.DrawString(Code, fntCode, Brushes.Black, (intImageWidth - szeText.Width) / 2, intTop + intHeight);
+
+                    bmpBarcode.Save(stmImage, imgFormat);
+                    return stmImage.ToArray();
                 }
-            }
-
-            int intImageWidth = Math.Max(intWidth, (int)Math.Ceiling(szeText.Width)) + 2 * intQuietZone;
-            int intImageHeight = intTop + intHeight + (int)Math.Ceiling(szeText.Height) + intQuietZone;
-            int intLeft = (intImageWidth - intWidth) / 2;
-
-            using (fntCode)
-            using (Bitmap bmpBarcode = new Bitmap(intImageWidth, intImageHeight))
-            using (Graphics grpBarcode = Graphics.FromImage(bmpBarcode))
-            using (MemoryStream stmImage = new MemoryStream())
-            {
-                grpBarcode.Clear(Color.White);
-
-                for (int y = 0; y < objMatrix.Height; y++)
-                    for (int x = 0; x < objMatrix.Width; x++)
-                        if (objMatrix[x, y])
-                            grpBarcode.FillRectangle(Brushes.Black, intLeft + x * MODULE_SIZE, intTop + y * MODULE_SIZE, MODULE_SIZE, MODULE_SIZE);
-
-                if (DisplayCode)
-                    grpBarcode.DrawString(Code, fntCode, Brushes.Black, (intImageWidth - szeText.Width) / 2, intTop + intHeight);
-
-                bmpBarcode.Save(stmImage, imgFormat);
-                return stmImage.ToArray();
             }
         }
     }
