@@ -54,7 +54,7 @@ namespace SqlServer
                         else if (bytType == 0x10)
                             strDatabase = Login(bytMessage, stmReply);
                         else if (bytType == 0x01)
-                            RunBatch(strDatabase, Encoding.Unicode.GetString(bytMessage, HeadersLength(bytMessage), bytMessage.Length - HeadersLength(bytMessage)), stmReply);
+                            RunBatch(strDatabase, bytMessage, stmReply);
                         else if (bytType == 0x03)
                             RunProcedure(strDatabase, bytMessage, stmReply);
                         else
@@ -151,8 +151,11 @@ namespace SqlServer
             return strDatabase;
         }
 
-        private static void RunBatch(string strDatabase, string strSQL, MemoryStream stmReply)
+        // SQL batch: after ALL_HEADERS, the text in UCS-2
+        private static void RunBatch(string strDatabase, byte[] bytRequest, MemoryStream stmReply)
         {
+            int intOffset = HeadersLength(bytRequest);
+            string strSQL = Encoding.Unicode.GetString(bytRequest, intOffset, bytRequest.Length - intOffset);
             Match mtcSQL;
 
             lock (objLock)
