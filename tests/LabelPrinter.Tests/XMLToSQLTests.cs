@@ -45,6 +45,12 @@ namespace LabelPrinter.Tests
 
             objRecord.Values["Weight"] = "1;DROP TABLE Label";
             Assert.Throws<FormatException>(() => objRecord.GenerateSQL(false));
+
+            // A number of another type is written bare, a boolean or any other type quoted
+            objRecord.Fields = new Dictionary<string, string> { { "Qty", "System.Int64" }, { "Sel", "System.Boolean" } };
+            objRecord.Values = new Dictionary<string, string> { { "Qty", "50" }, { "Sel", "true" } };
+            Assert.Equal("IF (SELECT COUNT(*) FROM Label WHERE 1=1 AND Qty=50 AND Sel='true')=0 INSERT INTO Label(Qty,Sel) VALUES (50,'true')" +
+                " ELSE UPDATE Label SET Qty=50,Sel='true' WHERE 1=1 AND Qty=50 AND Sel='true'", objRecord.GenerateSQL(true));
         }
     }
 }

@@ -14,6 +14,7 @@ namespace LabelPrinter.Main.Classes
         private string _PrimaryKey;
         private Dictionary<string, string> _Fields;
         private Dictionary<string, string> _Values;
+        private static readonly string[] _NumericTypes = { "System.Decimal", "System.Int32", "System.Float", "System.Double", "System.Single", "System.Int16", "System.Int64", "System.Byte" };
 
         public string Table
         {
@@ -67,11 +68,13 @@ namespace LabelPrinter.Main.Classes
                         strResult += "='" + Values[fieldName].Trim().Replace("'", "''") + "'";
                     else
                     {
-                        if (Fields[fieldName] == "System.Decimal" || Fields[fieldName] == "System.Int32" || Fields[fieldName] == "System.Float" || Fields[fieldName] == "System.Double")
+                        if (_NumericTypes.Contains(Fields[fieldName]))
                             if (Values[fieldName].Trim() != "")
                                 strResult += "=" + NumericLiteral(Values[fieldName].Trim());
                             else
                                 strResult += " IS NULL";
+                        else
+                            strResult += "='" + Values[fieldName].Trim().Replace("'", "''") + "'";
                     }
                 }
             }
@@ -85,11 +88,13 @@ namespace LabelPrinter.Main.Classes
                         strResult += "='" + Values[kvp.Key].Trim().Replace("'", "''") + "'";
                     else
                     {
-                        if (kvp.Value.Trim() == "System.Decimal" || kvp.Value.Trim() == "System.Int32" || kvp.Value.Trim() == "System.Float" || kvp.Value.Trim() == "System.Double")
+                        if (_NumericTypes.Contains(kvp.Value.Trim()))
                             if (Values[kvp.Key].Trim() != "")
                                 strResult += "=" + NumericLiteral(Values[kvp.Key].Trim());
                             else
                                 strResult += " IS NULL";
+                        else
+                            strResult += "='" + Values[kvp.Key].Trim().Replace("'", "''") + "'";
                     }
                 }
             }
@@ -110,11 +115,13 @@ namespace LabelPrinter.Main.Classes
                     strValues += "'" + Values[kvp.Key].Trim().Replace("'", "''") + "'";
                 else
                 {
-                    if (kvp.Value.Trim() == "System.Decimal" || kvp.Value.Trim() == "System.Int32" || kvp.Value.Trim() == "System.Float" || kvp.Value.Trim() == "System.Double")
+                    if (_NumericTypes.Contains(kvp.Value.Trim()))
                         if (Values[kvp.Key].Trim() != "")
                             strValues += NumericLiteral(Values[kvp.Key].Trim());
                         else
                             strValues += "NULL";
+                    else
+                        strValues += "'" + Values[kvp.Key].Trim().Replace("'", "''") + "'";
                 }
 
                 strValues += ",";
@@ -139,11 +146,13 @@ namespace LabelPrinter.Main.Classes
                     strResult += "'" + Values[kvp.Key].Trim().Replace("'", "''") + "'";
                 else
                 {
-                    if (kvp.Value.Trim() == "System.Decimal" || kvp.Value.Trim() == "System.Int32" || kvp.Value.Trim() == "System.Float" || kvp.Value.Trim() == "System.Double")
+                    if (_NumericTypes.Contains(kvp.Value.Trim()))
                         if (Values[kvp.Key].Trim() != "")
                             strResult += NumericLiteral(Values[kvp.Key].Trim());
                         else
                             strResult += "NULL";
+                    else
+                        strResult += "'" + Values[kvp.Key].Trim().Replace("'", "''") + "'";
                 }
 
                 strResult += ",";
