@@ -111,7 +111,7 @@ namespace LabelPrinter.Classes
                     "@vchPalletWH	VARCHAR(3)='', " +
                     "@numPalletNo	NUMERIC(6,0)=NULL, " +
                     "@vchPlantCode VARCHAR(3)='', " +
-                    "@numBoxNo		NUMERIC(8,0)=NULL " +
+                    "@numBoxNo		NUMERIC(14,0)=NULL " +
                     "AS BEGIN " +
                     "DECLARE @vchSQL	VARCHAR(5000) " +
                     "DECLARE @vchFields	VARCHAR(1000) " +
