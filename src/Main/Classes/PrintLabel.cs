@@ -37,7 +37,7 @@ namespace LabelPrinter.Main.Classes
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
             }
 
             return dtbData;

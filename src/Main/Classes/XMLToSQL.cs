@@ -44,7 +44,7 @@ namespace LabelPrinter.Main.Classes
                              select new DBObject()
                              {
                                  Table = el.Name.ToString(),
-                                 PrimaryKey = el.FirstAttribute.Value.ToString(), //meto la pk de la tabla en el primer atributo
+                                 PrimaryKey = el.FirstAttribute.Value, //meto la pk de la tabla en el primer atributo
                                  Fields = GetFieldDataType(el),
                                  Values = GetFieldValues(el)
                              }).ToList();
@@ -64,7 +64,7 @@ namespace LabelPrinter.Main.Classes
 
             foreach (XElement el in parent.Elements())
             {
-                result.Add(el.Name.ToString(), el.FirstAttribute.Value.ToString());
+                result.Add(el.Name.ToString(), el.FirstAttribute.Value);
             }
 
             return result;
@@ -75,7 +75,7 @@ namespace LabelPrinter.Main.Classes
             Dictionary<string, string> result = new Dictionary<string, string>();
             foreach (XElement el in parent.Elements())
             {
-                result.Add(el.Name.ToString(), el.Value.ToString());
+                result.Add(el.Name.ToString(), el.Value);
             }
 
             return result;
