@@ -83,7 +83,7 @@ namespace LabelPrinter.Main.Classes
                 foreach (KeyValuePair<string, string> kvp in Fields)
                 {
                     strResult += " AND ";
-                    strResult += kvp.Key.Trim(); ;
+                    strResult += kvp.Key.Trim();
                     if (kvp.Value.Trim() == "System.String" || kvp.Value.Trim() == "System.DateTime")
                         strResult += "='" + Values[kvp.Key].Trim().Replace("'", "''") + "'";
                     else
